@@ -27,8 +27,7 @@ namespace DSPExample
             }
 
             // 1) Fill the host's metrics, colours, layouts and data model from the file.
-            Dictionary<uint, string> categoryNames = new Dictionary<uint, string>();
-            List<string[]> metrics = new List<string[]>();
+            List<uint> metricIDs = new List<uint>();
             SortedDictionary<uint, SortedSet<int>> captures = new SortedDictionary<uint, SortedSet<int>>();
             DataModel dataModel = SdpApp.ConnectionManager.GetDataModel();
             foreach (string line in File.ReadLines(args[0]))
@@ -37,13 +36,12 @@ namespace DSPExample
                 if (fields[0] == "category")
                 {
                     uint categoryID = uint.Parse(fields[1]);
-                    categoryNames[categoryID] = fields[2];
                     SdpApp.ConnectionManager.AddMetricCategory(categoryID, fields[2]);
                     SdpApp.ModelManager.ConnectionModel.SetMetricCategoryColor(categoryID, fields.Skip(3).Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray());
                 }
                 else if (fields[0] == "metric")
                 {
-                    metrics.Add(fields);
+                    metricIDs.Add(uint.Parse(fields[1]));
                     SdpApp.ConnectionManager.AddMetric(uint.Parse(fields[1]), fields[2], uint.Parse(fields[3]));
                 }
                 else if (fields[0] == "counter")
@@ -68,11 +66,11 @@ namespace DSPExample
 
             // 2) Load the plug-in and ask it about each metric.
             DSPPlugin.DSPPlugin plugin = new DSPPlugin.DSPPlugin();
-            foreach (string[] fields in metrics)
+            foreach (uint metricID in metricIDs)
             {
-                MetricDescription description = new MetricDescription { CategoryName = categoryNames[uint.Parse(fields[3])] };
-                Metric metric = SdpApp.ConnectionManager.GetMetricByID(uint.Parse(fields[1]));
-                Console.WriteLine("metric {0} ({1}): handled {2}, display name \"{3}\", track {4}", fields[1], description.CategoryName,
+                Metric metric = SdpApp.ConnectionManager.GetMetricByID(metricID);
+                MetricDescription description = new MetricDescription { CategoryName = SdpApp.ConnectionManager.GetMetricCategoryByID(metric.GetProperties().categoryID).GetProperties().name };
+                Console.WriteLine("metric {0} ({1}): handled {2}, display name \"{3}\", track {4}", metricID, description.CategoryName,
                     plugin.HandlesMetric(description), plugin.MetricDisplayName(metric), plugin.GetMetricTrackType(description));
             }
 

@@ -77,7 +77,7 @@ namespace Sdp
     }
 
     /// <summary>
-    /// Adds a track of the given type to a group.
+    /// Adds a track to a group; graph tracks are the only type.
     /// </summary>
     public class AddTrackToGroupCommand : Command
     {
@@ -88,11 +88,8 @@ namespace Sdp
 
         public override void Execute()
         {
-            if (TrackType == TrackType.Graph)
-            {
-                Result = new GraphTrackController();
-                Container.Tracks.Add(Result);
-            }
+            Result = new GraphTrackController();
+            Container.Tracks.Add(Result);
         }
     }
 
