@@ -41,8 +41,9 @@ namespace DSPExample
                 }
                 else if (fields[0] == "metric")
                 {
-                    metricIDs.Add(uint.Parse(fields[1]));
-                    SdpApp.ConnectionManager.AddMetric(uint.Parse(fields[1]), fields[2], uint.Parse(fields[3]));
+                    uint metricID = uint.Parse(fields[1]);
+                    metricIDs.Add(metricID);
+                    SdpApp.ConnectionManager.AddMetric(metricID, fields[2], uint.Parse(fields[3]));
                 }
                 else if (fields[0] == "counter")
                 {
