@@ -127,13 +127,13 @@ namespace DSPPlugin
                     return;
                 }
                 
-                AddGroupCommand addGroupCommandP = new AddGroupCommand();
-                addGroupCommandP.Container = containerController;
-                addGroupCommandP.GroupName = metricCategoryNameforGroup + " Metrics";
-                SdpApp.CommandManager.ExecuteCommand(addGroupCommandP);
+                AddGroupCommand addGroupCommand = new AddGroupCommand();
+                addGroupCommand.Container = containerController;
+                addGroupCommand.GroupName = metricCategoryNameforGroup + " Metrics";
+                SdpApp.CommandManager.ExecuteCommand(addGroupCommand);
                 // The group controller must be stored before the loop below, which looks it up by
                 // the same index to hold every new track.
-                m_groupController.Add(IndexForGroup, addGroupCommandP.Result);
+                m_groupController.Add(IndexForGroup, addGroupCommand.Result);
 
                 // Go through each metric, add a new track controller if needed, and plot its data in the track.
                 Dictionary<uint, DataPointList>.Enumerator iter = m_counterData.GetEnumerator();
